@@ -53,8 +53,6 @@ namespace ObleRio.KodlasmaDbf.Tests
             Ui.Click(form, ".dbf aç...");
         }
 
-        private static object[] Row(DataGridView grid, int i) => grid.Rows[i].Cells.Cast<DataGridViewCell>().Select(c => c.Value).ToArray();
-
         [Fact]
         public void OpenShowsFieldsRowsAndSummaryAndReportsAFileThatIsNotADbf()
         {
@@ -66,7 +64,7 @@ namespace ObleRio.KodlasmaDbf.Tests
                 Assert.Equal(new[] { "KOD (C6)", "AD (C24)", "VOEN (C10)", "QIYMET (N10)", "TARIX (D8)" },
                     grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
                 Assert.Equal(4, grid.Rows.Cast<DataGridViewRow>().Count(r => !r.IsNewRow));
-                Assert.Equal(new object[] { "1001", Bread, "1300512345", "0.85", "20261101" }, Row(grid, 0));
+                Assert.Equal(new object[] { "1001", Bread, "1300512345", "0.85", "20261101" }, grid.Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.Value));
                 Assert.Equal("dBASE III · 5 sahə · 4/4 yazı · yazı uz. 59 bayt", Info(form));
 
                 OpenFile(form, small);
@@ -115,12 +113,7 @@ namespace ObleRio.KodlasmaDbf.Tests
         public void CsvWithNoTableShowsTheMessage()
         {
             using (var form = OpenOnDbfTab())
-            {
-                Form shown = null;
-                Ui.OnDialog(d => { shown = d; Ui.Click(d, "OK"); });
-                Ui.Click(form, "CSV ixrac");
-                Assert.Equal("Əvvəlcə DBF açın.", Ui.MessageText(shown));
-            }
+                Assert.Equal("Əvvəlcə DBF açın.", Ui.MessageOf(form, "CSV ixrac"));
         }
 
         [Fact]

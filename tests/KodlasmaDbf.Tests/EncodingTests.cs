@@ -68,12 +68,7 @@ namespace ObleRio.KodlasmaDbf.Tests
         public void SaveWithNothingConvertedShowsTheMessageInsteadOfTheDialog()
         {
             using (var form = Ui.Open())
-            {
-                Form shown = null;
-                Ui.OnDialog(d => { shown = d; Ui.Click(d, "OK"); });
-                Ui.Click(form, "Yadda saxla");
-                Assert.Equal("Əvvəlcə çevirin.", Ui.MessageText(shown));
-            }
+                Assert.Equal("Əvvəlcə çevirin.", Ui.MessageOf(form, "Yadda saxla"));
         }
 
         [Fact]

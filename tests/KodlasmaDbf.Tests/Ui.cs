@@ -64,10 +64,18 @@ namespace ObleRio.KodlasmaDbf.Tests
             Click(dialog, dialog.Text == "Open" ? "Open" : "Save");
         }
 
-        // The text of Mono's message box, which draws it rather than holding it in a label.
-        public static string MessageText(Form box)
+        // Clicks the button and returns what the message box that it opens says (Mono's message
+        // box draws its text rather than holding it in a label), then closes the box.
+        public static string MessageOf(Control root, string button)
         {
-            return (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+            string said = null;
+            OnDialog(box =>
+            {
+                said = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                Click(box, "OK");
+            });
+            Click(root, button);
+            return said;
         }
     }
 }
