@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using ObleRio.KodlasmaDbf;
 using Xunit;
 
 // The forms share one display and one set of open forms, so the tests run one at a time.
