@@ -134,6 +134,7 @@ namespace ObleRio.KodlasmaDbf
                 {
                     _pendingBytes = File.ReadAllBytes(o.FileName);
                     _in.Text = Enc(Codes[_from.SelectedIndex].Cp).GetString(_pendingBytes);
+                    _in.Modified = false; // Mono keeps the edit flag when Text is set.
                     Status = "Yükləndi (" + Ky.Hr(_pendingBytes.Length) + "): " + o.FileName;
                 }
                 catch (Exception e) { Ky.Error(this, e, "Fayl oxunmadı"); }
@@ -146,11 +147,12 @@ namespace ObleRio.KodlasmaDbf
             {
                 var from = Enc(Codes[_from.SelectedIndex].Cp);
                 var to = Enc(Codes[_to.SelectedIndex].Cp);
-                // Once a file has been loaded, conversion always starts from its raw bytes, so
+                // Once a file has been loaded and not edited, conversion starts from its raw bytes, so
                 // changing the source code page re-decodes the original data instead of text that
                 // was already mis-decoded. Without loaded bytes, the textbox text is encoded with
                 // the source page and decoded back, which only round-trips characters that page
                 // can represent.
+                if (_in.Modified) _pendingBytes = null;
                 byte[] bytes = _pendingBytes ?? from.GetBytes(_in.Text);
                 string decoded = from.GetString(bytes);
                 // The source box is rewritten with the fresh decoding, so the user sees the bytes
@@ -300,6 +302,7 @@ namespace ObleRio.KodlasmaDbf
             // correctly.
             _pendingBytes = Enc(1251).GetBytes("Товар;Цена;Поставщик\r\nХлеб Баку;0,85;ООО Тичарет\r\nМолоко 2,5%;2,40;Анбар Плюс");
             _in.Text = Enc(1251).GetString(_pendingBytes);
+            _in.Modified = false;
             Convert2();
             // DBF: sintetik, kiril kodlaşması ilə
             _dbfEnc.SelectedIndex = 1;

@@ -19,7 +19,7 @@ namespace ObleRio.KodlasmaDbf.Tests
         private static string TempFile() => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
 
         [Fact]
-        public void LoadDecodesTheFileWithTheSourcePage()
+        public void LoadDecodesTheFileWithTheSourcePageAndConvertKeepsLaterEdits()
         {
             string path = TempFile();
             File.WriteAllBytes(path, Encoding.GetEncoding(1251).GetBytes(Cyrillic));
@@ -27,8 +27,21 @@ namespace ObleRio.KodlasmaDbf.Tests
             {
                 Ui.OnDialog(d => Ui.FileName(d, path));
                 Ui.Click(form, "Fayldan yüklə (bayt)");
-                Assert.Equal(Cyrillic, Panes(form)[0].Text);
+                var source = Panes(form)[0];
+                Assert.Equal(Cyrillic, source.Text);
                 Assert.Equal("Yükləndi (26 bayt): " + path, form.Status);
+
+                source.SelectionStart = source.TextLength;
+                Ui.Type(source, '!');
+                Ui.Click(form, "Çevir ▸");
+                Assert.Equal(Cyrillic + "!", Panes(form)[1].Text);
+
+                // A new load drops the edit: another source page re-decodes the file's bytes.
+                Ui.OnDialog(d => Ui.FileName(d, path));
+                Ui.Click(form, "Fayldan yüklə (bayt)");
+                Pages(form)[0].SelectedIndex = 2;
+                Ui.Click(form, "Çevir ▸");
+                Assert.Equal(Encoding.GetEncoding(866).GetString(File.ReadAllBytes(path)), Panes(form)[1].Text);
             }
             File.Delete(path);
         }

@@ -42,6 +42,13 @@ namespace ObleRio.KodlasmaDbf.Tests
             typeof(Control).GetMethod("ProcessKeyMessage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { message });
         }
 
+        // A character typed into control, as Windows Forms receives it (WM_CHAR).
+        public static void Type(Control control, char c)
+        {
+            var message = Message.Create(control.Handle, 0x102, (IntPtr)c, IntPtr.Zero);
+            typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { message });
+        }
+
         // Runs answer on the next modal window (file dialog, message box, about box) once it opens.
         public static void OnDialog(Action<Form> answer)
         {
