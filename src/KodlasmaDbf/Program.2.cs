@@ -177,8 +177,12 @@ namespace ObleRio.KodlasmaDbf
                 // The save re-encodes the result text with the target page, not UTF-16, so the
                 // file bytes match the target selection at save time. If the target is changed
                 // after converting, the save uses the new selection.
-                File.WriteAllBytes(s.FileName, Enc(Codes[_to.SelectedIndex].Cp).GetBytes(_out.Text));
-                Status = "Saxlanıldı (" + Codes[_to.SelectedIndex].L + "): " + s.FileName;
+                try
+                {
+                    File.WriteAllBytes(s.FileName, Enc(Codes[_to.SelectedIndex].Cp).GetBytes(_out.Text));
+                    Status = "Saxlanıldı (" + Codes[_to.SelectedIndex].L + "): " + s.FileName;
+                }
+                catch (Exception e) { Ky.Error(this, e, "Fayl yazılmadı"); }
             }
         }
 
@@ -234,14 +238,13 @@ namespace ObleRio.KodlasmaDbf
                 try
                 {
                     _dbfData = File.ReadAllBytes(o.FileName);
-                    ParseDbf();
-                    Status = "DBF açıldı: " + o.FileName;
+                    Status = (ParseDbf() ? "DBF açıldı: " : "DBF oxunmadı: ") + o.FileName;
                 }
                 catch (Exception e) { Ky.Error(this, e, "DBF oxunmadı"); }
             }
         }
 
-        private void ParseDbf()
+        private bool ParseDbf()
         {
             try
             {
@@ -256,8 +259,9 @@ namespace ObleRio.KodlasmaDbf
                 foreach (var r in rows) _dbf.Rows.Add(r);
                 foreach (DataGridViewColumn c in _dbf.Columns) c.AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
                 _dbfInfo.Text = info;
+                return true;
             }
-            catch (Exception e) { _dbfInfo.Text = "Xəta: " + e.Message; }
+            catch (Exception e) { _dbfInfo.Text = "Xəta: " + e.Message; return false; }
         }
 
         private void DbfCsv()
@@ -283,8 +287,12 @@ namespace ObleRio.KodlasmaDbf
                 }
                 // The UTF-8 encoder with a byte order mark lets spreadsheet programs detect the
                 // encoding of Cyrillic text when opening the CSV.
-                File.WriteAllText(s.FileName, sb.ToString(), new UTF8Encoding(true));
-                Status = "CSV saxlanıldı: " + s.FileName;
+                try
+                {
+                    File.WriteAllText(s.FileName, sb.ToString(), new UTF8Encoding(true));
+                    Status = "CSV saxlanıldı: " + s.FileName;
+                }
+                catch (Exception e) { Ky.Error(this, e, "CSV yazılmadı"); }
             }
         }
 
