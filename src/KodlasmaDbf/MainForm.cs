@@ -80,7 +80,7 @@ namespace ObleRio.KodlasmaDbf
             bar.Controls.Add(new Label { Text = "→ Hədəf:", AutoSize = true, ForeColor = Ky.Gray,
                 Margin = new Padding(8, 9, 4, 0) });
             bar.Controls.Add(_to);
-            bar.Controls.Add(Ky.Btn("Çevir ▸", true, (EventHandler)((s, e) => Convert2())));
+            bar.Controls.Add(Ky.Btn("Çevir ▸", true, (EventHandler)((s, e) => ConvertText())));
             bar.Controls.Add(Ky.Btn("Yadda saxla", false, (EventHandler)((s, e) => SaveText())));
 
             void Cfg(TextBox tb)
@@ -141,7 +141,7 @@ namespace ObleRio.KodlasmaDbf
             }
         }
 
-        private void Convert2()
+        private void ConvertText()
         {
             try
             {
@@ -306,12 +306,12 @@ namespace ObleRio.KodlasmaDbf
             // Index 1 is Windows-1251 and index 0 is UTF-8 in Codes.
             _from.SelectedIndex = 1; _to.SelectedIndex = 0;
             // The demo stores 1251 bytes as pending input, so it follows the same path as a loaded
-            // file. The source page is set to 1251 first, which lets Convert2 decode the text
+            // file. The source page is set to 1251 first, which lets ConvertText decode the text
             // correctly.
             _pendingBytes = Enc(1251).GetBytes("Товар;Цена;Поставщик\r\nХлеб Баку;0,85;ООО Тичарет\r\nМолоко 2,5%;2,40;Анбар Плюс");
             _in.Text = Enc(1251).GetString(_pendingBytes);
             _in.Modified = false;
-            Convert2();
+            ConvertText();
             // DBF: sintetik, kiril kodlaşması ilə
             _dbfEnc.SelectedIndex = 1;
             _dbfData = Dbf.BuildDemo(Enc(1251));
