@@ -37,8 +37,7 @@ namespace ObleRio.KodlasmaDbf
         private byte[] _dbfData;
 
         public MainForm()
-            : base("Kodlaşma və DBF Baxıcı", "Mətn kodlaşmasını çevir · .dbf faylını oxu",
-                   "İki alət bir yerdə: (1) mətn faylının kodlaşmasını (UTF-8, Windows-1251, DOS-866, Latin) çevirir — köhnə 1C/DOS ixraclarındakı \"krakozyabr\" problemini həll edir; (2) .dbf (dBASE/FoxPro) faylını oflayn açıb cədvəl kimi göstərir.\n\n1C-nin köhnə mübadilə fayllarını, qiymət siyahılarını və köhnə bazaları 1C olmadan oxumaq üçün.")
+            : base("Kodlaşma və DBF Baxıcı", "Mətn kodlaşmasını çevir · .dbf faylını oxu", AboutText)
         {
             Ky.StyleTabs(_tabs);
             _tabs.Dock = DockStyle.Fill;
@@ -47,7 +46,7 @@ namespace ObleRio.KodlasmaDbf
             _tabs.TabPages.Add(BuildDbf());
             Body.Controls.Add(_tabs);
             HeaderButtons.Controls.Add(Ky.Btn("Nümunə", true,
-                (EventHandler)((s, e) => LoadDemo())));
+                (s, e) => LoadDemo()));
 
             Status = "Kodlaşma çevirici və ya DBF baxıcı tabını seçin.";
         }
@@ -68,7 +67,7 @@ namespace ObleRio.KodlasmaDbf
 
             var bar = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 40, WrapContents = false };
             bar.Controls.Add(Ky.Btn("Fayldan yüklə (bayt)", false,
-                (EventHandler)((s, e) => LoadTextFile())));
+                (s, e) => LoadTextFile()));
             bar.Controls.Add(new Label { Text = "Mənbə:", AutoSize = true, ForeColor = Ky.Gray,
                 Margin = new Padding(10, 9, 4, 0) });
             _from.DropDownStyle = ComboBoxStyle.DropDownList; _from.Width = 180; _from.Margin = new Padding(0, 5, 0, 0);
@@ -80,8 +79,8 @@ namespace ObleRio.KodlasmaDbf
             bar.Controls.Add(new Label { Text = "→ Hədəf:", AutoSize = true, ForeColor = Ky.Gray,
                 Margin = new Padding(8, 9, 4, 0) });
             bar.Controls.Add(_to);
-            bar.Controls.Add(Ky.Btn("Çevir ▸", true, (EventHandler)((s, e) => ConvertText())));
-            bar.Controls.Add(Ky.Btn("Yadda saxla", false, (EventHandler)((s, e) => SaveText())));
+            bar.Controls.Add(Ky.Btn("Çevir ▸", true, (s, e) => ConvertText()));
+            bar.Controls.Add(Ky.Btn("Yadda saxla", false, (s, e) => SaveText()));
 
             void Cfg(TextBox tb)
             {
@@ -191,7 +190,7 @@ namespace ObleRio.KodlasmaDbf
         {
             var page = new TabPage("DBF baxıcı") { BackColor = Color.White, Padding = new Padding(12) };
             var bar = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 40, WrapContents = false };
-            bar.Controls.Add(Ky.Btn(".dbf aç...", false, (EventHandler)((s, e) => OpenDbf())));
+            bar.Controls.Add(Ky.Btn(".dbf aç...", false, (s, e) => OpenDbf()));
             bar.Controls.Add(new Label { Text = "Kodlaşma:", AutoSize = true, ForeColor = Ky.Gray,
                 Margin = new Padding(10, 9, 4, 0) });
             _dbfEnc.DropDownStyle = ComboBoxStyle.DropDownList; _dbfEnc.Width = 180; _dbfEnc.Margin = new Padding(0, 5, 0, 0);
@@ -204,7 +203,7 @@ namespace ObleRio.KodlasmaDbf
                 if (_dbfData != null) ParseDbf();
             };
             bar.Controls.Add(_dbfEnc);
-            bar.Controls.Add(Ky.Btn("CSV ixrac", false, (EventHandler)((s, e) => DbfCsv())));
+            bar.Controls.Add(Ky.Btn("CSV ixrac", false, (s, e) => DbfCsv()));
             _dbfInfo.AutoSize = true;
             _dbfInfo.ForeColor = Ky.Gray;
             _dbfInfo.Margin = new Padding(12, 10, 0, 0);
