@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using System.Windows.Forms;
-using ObleRio;
-using ObleRio.KodlasmaDbf;
 
 namespace ObleRio.KodlasmaDbf
 {

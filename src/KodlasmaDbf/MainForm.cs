@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using ObleRio;
 
 namespace ObleRio.KodlasmaDbf
 {
